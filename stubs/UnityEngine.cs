@@ -1,0 +1,443 @@
+// Stand-in for the Unity engine: a plain replacement, not the engine, holding only what the game's scripts, the
+// other stand-ins and the start call. Nothing renders; colliders are spheres that only report contacts, a
+// CharacterController stands on a floor at height 0, and scale does not pass down to children. EngineLoop is the
+// stand-in's own: it starts a scene and runs its frames.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using N = System.Numerics;
+
+namespace UnityEngine;
+
+public class SerializeField : Attribute { }
+public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+public class CreateAssetMenuAttribute : Attribute { }
+
+public struct Vector2
+{
+    public float x, y;
+    public Vector2(float x, float y) { this.x = x; this.y = y; }
+    public Vector2 normalized { get { float m = MathF.Sqrt(x * x + y * y); return m > 1e-5f ? new(x / m, y / m) : default; } }
+    public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
+}
+
+public struct Vector3
+{
+    public float x, y, z;
+    public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+    public static Vector3 zero => default;
+    public static Vector3 one => new(1, 1, 1);
+    public static Vector3 up => new(0, 1, 0);
+    public static Vector3 down => new(0, -1, 0);
+    public static Vector3 forward => new(0, 0, 1);
+    public static Vector3 right => new(1, 0, 0);
+    public float sqrMagnitude => x * x + y * y + z * z;
+    public float magnitude => MathF.Sqrt(sqrMagnitude);
+    public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
+    public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
+    public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
+    public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
+    public static Vector3 operator *(float d, Vector3 a) => a * d;
+    public static Vector3 operator /(Vector3 a, float d) => new(a.x / d, a.y / d, a.z / d);
+    internal N.Vector3 Numeric => new(x, y, z);
+}
+
+public struct Quaternion
+{
+    public float x, y, z, w;
+    public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+    public static Quaternion identity => new(0, 0, 0, 1);
+    N.Quaternion Numeric => new(x, y, z, w);
+    static Quaternion Of(N.Quaternion q) => new(q.X, q.Y, q.Z, q.W);
+    // Unity's order: z, then x, then y, as System.Numerics' roll, pitch, yaw.
+    public static Quaternion Euler(float x, float y, float z) => Of(N.Quaternion.CreateFromYawPitchRoll(y * Mathf.Deg2Rad, x * Mathf.Deg2Rad, z * Mathf.Deg2Rad));
+    public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
+    public static Quaternion AngleAxis(float angle, Vector3 axis) => Of(N.Quaternion.CreateFromAxisAngle(N.Vector3.Normalize(axis.Numeric), angle * Mathf.Deg2Rad));
+    public static Quaternion Inverse(Quaternion q) => Of(N.Quaternion.Inverse(q.Numeric));
+    public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => Of(N.Quaternion.Slerp(a.Numeric, b.Numeric, t));
+    public static Quaternion LookRotation(Vector3 forward)
+    {
+        var f = forward.normalized;
+        return Euler(-MathF.Asin(f.y) * Mathf.Rad2Deg, MathF.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0);
+    }
+    public Vector3 eulerAngles => new(
+        Wrap(MathF.Asin(Mathf.Clamp(2 * (w * x - y * z), -1, 1))),
+        Wrap(MathF.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y))),
+        Wrap(MathF.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z))));
+    static float Wrap(float radians) => (radians * Mathf.Rad2Deg % 360 + 360) % 360;
+    public static Quaternion operator *(Quaternion a, Quaternion b) => Of(a.Numeric * b.Numeric);
+    public static Vector3 operator *(Quaternion q, Vector3 v) { var r = N.Vector3.Transform(v.Numeric, q.Numeric); return new Vector3(r.X, r.Y, r.Z); }
+}
+
+public struct Color
+{
+    public float r, g, b, a;
+    public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
+    public static Color black => new(0, 0, 0, 1);
+    public static Color clear => new(0, 0, 0, 0);
+    public static Color operator +(Color x, Color y) => new(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
+    public static Color operator -(Color x, Color y) => new(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
+    public static Color operator *(Color x, float d) => new(x.r * d, x.g * d, x.b * d, x.a * d);
+}
+
+public static class Mathf
+{
+    public const float Deg2Rad = MathF.PI / 180, Rad2Deg = 180 / MathF.PI;
+    public static float Sin(float f) => MathF.Sin(f);
+    public static float Cos(float f) => MathF.Cos(f);
+    public static float Min(float a, float b) => MathF.Min(a, b);
+    public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
+}
+
+public static class Random
+{
+    internal static System.Random generator = new();
+    public static Vector2 insideUnitCircle
+    {
+        get
+        {
+            float angle = generator.NextSingle() * 2 * MathF.PI, radius = MathF.Sqrt(generator.NextSingle());
+            return new Vector2(radius * MathF.Cos(angle), radius * MathF.Sin(angle));
+        }
+    }
+}
+
+public static class Time
+{
+    public static float deltaTime { get; internal set; }
+    public static float timeSinceLevelLoad { get; internal set; }
+}
+
+public enum KeyCode { Space = 32 }
+
+/// <summary>Answers from the state that the start or a test sets as a user's input; a key or button pressed
+/// counts for one frame.</summary>
+public static class Input
+{
+    public static readonly Dictionary<string, float> axes = new();
+    public static readonly HashSet<KeyCode> keysPressed = new();
+    public static readonly HashSet<int> buttonsPressed = new();
+    public static bool GetKeyDown(KeyCode key) => keysPressed.Contains(key);
+    public static float GetAxis(string axisName) => axes.GetValueOrDefault(axisName);
+    public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+    public static bool GetMouseButtonDown(int button) => buttonsPressed.Contains(button);
+}
+
+public static class Application { public static bool isFocused = true; }
+public enum CursorLockMode { None, Locked }
+public static class Cursor { public static CursorLockMode lockState; }
+
+public static class Debug
+{
+    public static void Log(object message, Object context = null) => Console.WriteLine(message);
+}
+
+public static class LayerMask
+{
+    public static int NameToLayer(string layerName) => layerName switch { "Default" => 0, "Enemy" => 8, "GhostEnemy" => 9, _ => -1 };
+}
+
+public class Object
+{
+    public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, null);
+
+    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
+        Instantiate(original, parent, (position, rotation));
+
+    // Copies the whole hierarchy; references that point inside it are pointed at the copies.
+    static T Instantiate<T>(T original, Transform parent, (Vector3 position, Quaternion rotation)? pose) where T : Object
+    {
+        var map = new Dictionary<object, object>();
+        var root = (original as GameObject ?? ((Component)(object)original).gameObject).CopyTree(map);
+        foreach (var component in map.Values.OfType<Component>())
+            for (var type = component.GetType(); type != typeof(Component); type = type.BaseType)
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (field.GetValue(component) is Object value && map.TryGetValue(value, out var copy)) field.SetValue(component, copy);
+        root.transform.Attach(parent);
+        if (pose is var (position, rotation))
+        {
+            root.transform.position = position;
+            root.transform.rotation = rotation;
+        }
+        root.Wake();
+        return (T)map[original];
+    }
+
+    internal GameObject CopyTree(Dictionary<object, object> map)
+    {
+        var source = (GameObject)this;
+        var copy = new GameObject(source.name) { layer = source.layer, activeSelf = source.activeSelf };
+        map[source] = copy;
+        copy.components.Clear();
+        foreach (var component in source.components)
+        {
+            var clone = (Component)component.MemberwiseClone();
+            clone.gameObject = copy;
+            if (clone is MonoBehaviour behaviour) behaviour.awoken = behaviour.started = false;
+            if (clone is Renderer renderer) renderer.material = new Material { color = renderer.material.color };
+            if (clone is Transform transform) { transform.parentTransform = null; transform.children = new(); }
+            copy.components.Add(clone);
+            map[component] = clone;
+        }
+        foreach (var child in source.transform.children) child.gameObject.CopyTree(map).transform.Attach(copy.transform);
+        return copy;
+    }
+
+    public static void Destroy(Object obj)
+    {
+        if (obj is GameObject gameObject)
+        {
+            gameObject.transform.Attach(null);
+            gameObject.activeSelf = false;
+            foreach (var transform in gameObject.GetComponentsInChildren<Transform>(true)) GameObject.all.Remove(transform.gameObject);
+        }
+    }
+}
+
+public class ScriptableObject : Object { }
+
+public sealed class GameObject : Object
+{
+    internal static readonly List<GameObject> all = new();
+    internal readonly List<Component> components = new();
+    public string name;
+    public int layer;
+    public bool activeSelf { get; internal set; } = true;
+
+    public GameObject(string name)
+    {
+        this.name = name;
+        components.Add(new Transform { gameObject = this });
+        all.Add(this);
+    }
+
+    public Transform transform => (Transform)components[0];
+    public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+
+    public void SetActive(bool value)
+    {
+        activeSelf = value;
+        Wake();
+    }
+
+    // Sends Awake, once, to each behaviour that is now active in the hierarchy.
+    internal void Wake()
+    {
+        foreach (var behaviour in GetComponentsInChildren<MonoBehaviour>())
+        {
+            if (!behaviour.awoken && behaviour.gameObject.activeInHierarchy)
+            {
+                behaviour.awoken = true;
+                behaviour.Send("Awake");
+            }
+        }
+    }
+
+    public T AddComponent<T>() where T : Component, new()
+    {
+        var component = new T { gameObject = this };
+        components.Add(component);
+        Wake();
+        return component;
+    }
+
+    public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+
+    public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
+        Tree(includeInactive).SelectMany(gameObject => gameObject.components.OfType<T>()).ToArray();
+
+    IEnumerable<GameObject> Tree(bool includeInactive) => includeInactive || activeInHierarchy
+        ? transform.children.SelectMany(child => child.gameObject.Tree(includeInactive)).Prepend(this)
+        : Enumerable.Empty<GameObject>();
+}
+
+public class Component : Object
+{
+    public GameObject gameObject { get; internal set; }
+    public Transform transform => gameObject.transform;
+    public T GetComponent<T>() => gameObject.GetComponent<T>();
+    public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
+
+    public T GetComponentInParent<T>()
+    {
+        for (var t = transform; t != null; t = t.parent)
+        {
+            var component = t.GetComponent<T>();
+            if (component != null) return component;
+        }
+        return default;
+    }
+}
+
+public class MonoBehaviour : Component
+{
+    internal bool awoken, started;
+
+    internal void Send(string message, object argument = null) =>
+        GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            ?.Invoke(this, argument == null ? null : new[] { argument });
+}
+
+public class Transform : Component
+{
+    internal Transform parentTransform;
+    internal List<Transform> children = new();
+    public Vector3 localPosition;
+    public Quaternion localRotation = Quaternion.identity;
+    public Vector3 localScale = Vector3.one;
+
+    // Setting the parent keeps the world pose.
+    public Transform parent
+    {
+        get => parentTransform;
+        set { var p = position; var r = rotation; Attach(value); position = p; rotation = r; }
+    }
+
+    internal void Attach(Transform newParent)
+    {
+        parentTransform?.children.Remove(this);
+        parentTransform = newParent;
+        newParent?.children.Add(this);
+    }
+
+    public Vector3 position
+    {
+        get => parent == null ? localPosition : parent.position + parent.rotation * localPosition;
+        set => localPosition = parent == null ? value : Quaternion.Inverse(parent.rotation) * (value - parent.position);
+    }
+
+    public Quaternion rotation
+    {
+        get => parent == null ? localRotation : parent.rotation * localRotation;
+        set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
+    }
+
+    public Vector3 forward => rotation * Vector3.forward;
+    public Vector3 right => rotation * Vector3.right;
+    public Vector3 up => rotation * Vector3.up;
+
+    public void RotateAround(Vector3 point, Vector3 axis, float angle)
+    {
+        var turn = Quaternion.AngleAxis(angle, axis);
+        position = point + turn * (position - point);
+        rotation = turn * rotation;
+    }
+
+    public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
+}
+
+public class Rigidbody : Component { public Vector3 velocity; }
+
+public class Collider : Component
+{
+    public bool enabled = true, isTrigger;
+    /// <summary>The stand-in's own: every collider is a sphere of this radius around its object.</summary>
+    public float radius = 0.5f;
+}
+
+public class CharacterController : Collider
+{
+    public bool isGrounded { get; private set; }
+
+    public void Move(Vector3 motion)
+    {
+        if (!enabled) return;
+        var p = transform.position + motion;
+        isGrounded = p.y <= 0;
+        if (isGrounded) p.y = 0;
+        transform.position = p;
+    }
+}
+
+public class Collision
+{
+    public readonly Transform transform;
+    internal Collision(Transform transform) => this.transform = transform;
+}
+
+public class ParticleSystem : Component
+{
+    public bool isPlaying;
+    public void Play() => isPlaying = true;
+    public void Stop() => isPlaying = false;
+}
+
+public class Material { public Color color = new(1, 1, 1); }
+public class Renderer : Component { public Material material = new(); }
+
+/// <summary>The stand-in's own loop: the start and the tests drive the scene's frames through it.</summary>
+public static class EngineLoop
+{
+    class Context : SynchronizationContext
+    {
+        internal readonly ConcurrentQueue<(SendOrPostCallback, object)> posted = new();
+        public override void Post(SendOrPostCallback d, object state) => posted.Enqueue((d, state));
+    }
+
+    static Context context = new();
+    static HashSet<(Collider, Collider)> touching = new();
+
+    /// <summary>Starts a new, empty scene and installs its SynchronizationContext on this thread.</summary>
+    public static void NewScene(int randomSeed = 0)
+    {
+        GameObject.all.Clear();
+        context = new Context();
+        touching.Clear();
+        Time.timeSinceLevelLoad = 0;
+        Random.generator = new(randomSeed);
+        SynchronizationContext.SetSynchronizationContext(context);
+    }
+
+    public static void Frame(float deltaTime)
+    {
+        SynchronizationContext.SetSynchronizationContext(context);
+        Time.deltaTime = deltaTime;
+        Time.timeSinceLevelLoad += deltaTime;
+        foreach (var behaviour in Live<MonoBehaviour>())
+        {
+            if (!behaviour.gameObject.activeInHierarchy) continue;
+            if (!behaviour.started)
+            {
+                behaviour.started = true;
+                behaviour.Send("Start");
+            }
+            behaviour.Send("Update");
+        }
+        foreach (var body in Live<Rigidbody>()) body.transform.position += body.velocity * deltaTime;
+        var colliders = Live<Collider>().Where(c => c.enabled).ToArray();
+        var now = new HashSet<(Collider, Collider)>();
+        for (int i = 0; i < colliders.Length; i++)
+        {
+            for (int j = i + 1; j < colliders.Length; j++)
+            {
+                Collider a = colliders[i], b = colliders[j];
+                float reach = a.radius + b.radius;
+                if (a.gameObject == b.gameObject || (a.transform.position - b.transform.position).sqrMagnitude >= reach * reach) continue;
+                now.Add((a, b));
+                if (touching.Contains((a, b))) continue;
+                Contact(a, b);
+                Contact(b, a);
+            }
+        }
+        touching = now;
+        // Continuations posted during this run wait for the next frame.
+        for (int n = context.posted.Count; n > 0 && context.posted.TryDequeue(out var item); n--)
+            item.Item1(item.Item2);
+        Input.keysPressed.Clear();
+        Input.buttonsPressed.Clear();
+    }
+
+    static T[] Live<T>() => GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
+
+    static void Contact(Collider self, Collider other)
+    {
+        foreach (var behaviour in self.gameObject.components.OfType<MonoBehaviour>().ToArray())
+        {
+            if (self.isTrigger || other.isTrigger) behaviour.Send("OnTriggerEnter", other);
+            else behaviour.Send("OnCollisionEnter", new Collision(other.transform));
+        }
+    }
+}
