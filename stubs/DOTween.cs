@@ -1,6 +1,4 @@
-// Stand-in for DOTween (DG.Tweening): a small replacement holding only what the game's scripts call. Tweens
-// advance by Time.deltaTime in the engine stand-in's frames, held by an object of the scene, and set their exact
-// end value on their last frame.
+// Stand-in for DOTween (DG.Tweening): tweens, held by an object of the scene, advance by Time.deltaTime each frame.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -12,41 +10,31 @@ namespace DG.Tweening;
 public enum Ease { OutQuad, OutBack }
 public enum RotateMode { Fast }
 
-public class Tween
+public abstract class Tween
 {
-    internal readonly TaskCompletionSource<bool> completed = new();
+    internal Tween() => DOTween.Running.Add(this);
+    readonly TaskCompletionSource<bool> completed = new();
     public Task AsyncWaitForCompletion() => completed.Task;
 
     // Advances the tween; true once it has ended.
-    internal virtual bool Step(float deltaTime) => true;
+    internal bool Step(float deltaTime) => Advance(deltaTime) && completed.TrySetResult(true);
+    protected abstract bool Advance(float deltaTime);
 }
 
-public class Tweener : Tween
+public class Tweener(Func<dynamic> get, Action<dynamic> set, dynamic end, float duration) : Tween
 {
-    readonly Func<dynamic> get;
-    readonly Action<dynamic> set;
-    readonly float duration;
-    dynamic start, end;
+    dynamic start;
     bool from, relative, started;
     float elapsed, overshoot;
     Ease ease = Ease.OutQuad;
 
-    internal Tweener(Func<dynamic> get, Action<dynamic> set, dynamic end, float duration)
-    {
-        this.get = get;
-        this.set = set;
-        this.end = end;
-        this.duration = duration;
-        DOTween.Running.Add(this);
-    }
-
-    /// <summary>Starts at value and ends at the current value.</summary>
+    // Starts at value and ends at the current value.
     public Tweener From(dynamic value) { from = true; start = value; return this; }
-    /// <summary>The end value is added to the start.</summary>
+    // The end value is added to the start.
     public Tweener SetRelative() { relative = true; return this; }
     public Tweener SetEase(Ease ease, float overshoot) { this.ease = ease; this.overshoot = overshoot; return this; }
 
-    internal override bool Step(float deltaTime)
+    protected override bool Advance(float deltaTime)
     {
         if (!started)
         {
@@ -57,14 +45,8 @@ public class Tweener : Tween
         }
         elapsed += deltaTime;
         float t = Math.Min(1, elapsed / duration);
-        if (t < 1)
-        {
-            set(start + (end - start) * Eased(t));
-            return false;
-        }
-        set(end);
-        completed.TrySetResult(true);
-        return true;
+        set(t < 1 ? start + (end - start) * Eased(t) : end);
+        return !(t < 1);
     }
 
     float Eased(float t) => ease == Ease.OutBack
@@ -72,7 +54,7 @@ public class Tweener : Tween
         : 1 - (1 - t) * (1 - t);
 }
 
-/// <summary>Plays its tweens one after another.</summary>
+// Plays its tweens one after another.
 public class Sequence : Tween
 {
     readonly Queue<Tween> parts = new();
@@ -84,12 +66,10 @@ public class Sequence : Tween
         return this;
     }
 
-    internal override bool Step(float deltaTime)
+    protected override bool Advance(float deltaTime)
     {
         if (parts.Count > 0 && parts.Peek().Step(deltaTime)) parts.Dequeue();
-        if (parts.Count > 0) return false;
-        completed.TrySetResult(true);
-        return true;
+        return parts.Count == 0;
     }
 }
 
@@ -102,9 +82,7 @@ public static class DOTween
         void Update()
         {
             foreach (var tween in tweens.ToArray())
-            {
                 if (tween.Step(Time.deltaTime)) tweens.Remove(tween);
-            }
         }
     }
 
@@ -116,42 +94,31 @@ public static class DOTween
         get
         {
             if (runner == null || !GameObject.all.Contains(runner.gameObject))
-            {
                 runner = new GameObject("[DOTween]").AddComponent<Runner>();
-            }
             return runner.tweens;
         }
     }
 
-    public static Sequence Sequence()
-    {
-        var sequence = new Sequence();
-        Running.Add(sequence);
-        return sequence;
-    }
+    public static Sequence Sequence() => new();
 }
 
 public static class ShortcutExtensions
 {
     public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration) =>
-        new Tweener(() => target.localPosition.y, v => target.localPosition = new Vector3(target.localPosition.x, v, target.localPosition.z), endValue, duration);
+        new(() => target.localPosition.y, v => target.localPosition = new Vector3(target.localPosition.x, v, target.localPosition.z), endValue, duration);
 
     public static Tweener DOLocalMoveZ(this Transform target, float endValue, float duration) =>
-        new Tweener(() => target.localPosition.z, v => target.localPosition = new Vector3(target.localPosition.x, target.localPosition.y, v), endValue, duration);
+        new(() => target.localPosition.z, v => target.localPosition = new Vector3(target.localPosition.x, target.localPosition.y, v), endValue, duration);
 
     public static Tweener DOScale(this Transform target, float endValue, float duration) =>
-        new Tweener(() => target.localScale.x, v => target.localScale = Vector3.one * v, endValue, duration);
+        new(() => target.localScale.x, v => target.localScale = Vector3.one * v, endValue, duration);
 
-    public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode)
-    {
-        // Fast: the shortest way between the rotations.
-        Quaternion from = target.localRotation, to = Quaternion.Euler(endValue);
-        return new Tweener(() => 0f, t => target.localRotation = Quaternion.Slerp(from, to, t), 1f, duration);
-    }
+    public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode) =>
+        new(() => target.localRotation.eulerAngles, v => target.localRotation = Quaternion.Euler(v), endValue, duration);
 
     public static Tweener DOColor(this Material target, Color endValue, float duration) =>
-        new Tweener(() => target.color, v => target.color = v, endValue, duration);
+        new(() => target.color, v => target.color = v, endValue, duration);
 
     public static Tweener DOColor(this Image target, Color endValue, float duration) =>
-        new Tweener(() => target.color, v => target.color = v, endValue, duration);
+        new(() => target.color, v => target.color = v, endValue, duration);
 }

@@ -1,5 +1,4 @@
-// Stand-in for R3's Unity triggers (R3.Triggers), which no registry serves; R3 itself is the real package. The
-// observable is fed by the OnTriggerEnter messages that the engine stand-in sends to the component's GameObject.
+// Stand-in for R3's Unity triggers (R3.Triggers), fed by the engine stand-in's OnTriggerEnter messages.
 using UnityEngine;
 
 namespace R3.Triggers;

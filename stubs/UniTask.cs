@@ -1,6 +1,5 @@
-// Stand-in for UniTask (Cysharp.Threading.Tasks): a small replacement holding only what the game's scripts call.
-// A UniTask wraps a Task; its awaits resume in the frames of the engine stand-in, on its thread, and Delay counts
-// the game time of the frames that pass.
+// Stand-in for UniTask (Cysharp.Threading.Tasks): a UniTask wraps a Task, whose awaits resume in the engine
+// stand-in's frames.
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -17,22 +16,19 @@ public readonly struct UniTask
     public UniTask(Task task) => this.task = task;
     public TaskAwaiter GetAwaiter() => (task ?? Task.CompletedTask).GetAwaiter();
 
-    /// <summary>Continues in the next frame.</summary>
+    // Continues in the next frame.
     public static YieldAwaitable Yield(PlayerLoopTiming timing) => Task.Yield();
 
     public static async UniTask Delay(int millisecondsDelay)
     {
         float end = Time.timeSinceLevelLoad + millisecondsDelay / 1000f;
-        while (Time.timeSinceLevelLoad < end)
-        {
-            await Task.Yield();
-        }
+        while (Time.timeSinceLevelLoad < end) await Task.Yield();
     }
 }
 
 public static class UniTaskExtensions
 {
-    public static UniTask AsUniTask(this Task task) => new UniTask(task);
+    public static UniTask AsUniTask(this Task task) => new(task);
 
     public static void Forget(this UniTask task) =>
         task.task?.ContinueWith(t => Debug.Log(t.Exception), TaskContinuationOptions.OnlyOnFaulted | TaskContinuationOptions.ExecuteSynchronously);
@@ -41,8 +37,8 @@ public static class UniTaskExtensions
 public struct UniTaskMethodBuilder
 {
     AsyncTaskMethodBuilder builder;
-    public static UniTaskMethodBuilder Create() => new UniTaskMethodBuilder { builder = AsyncTaskMethodBuilder.Create() };
-    public UniTask Task => new UniTask(builder.Task);
+    public static UniTaskMethodBuilder Create() => new() { builder = AsyncTaskMethodBuilder.Create() };
+    public UniTask Task => new(builder.Task);
     public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine => builder.Start(ref stateMachine);
     public void SetStateMachine(IAsyncStateMachine stateMachine) => builder.SetStateMachine(stateMachine);
     public void SetResult() => builder.SetResult();

@@ -1,9 +1,6 @@
-// Stand-in for the Unity engine: a plain replacement, not the engine, holding only what the game's scripts, the
-// other stand-ins and the start call. Nothing renders; colliders are spheres that only report contacts, a
-// CharacterController stands on a floor at height 0, and scale does not pass down to children. EngineLoop is the
-// stand-in's own: it starts a scene and runs its frames.
+// Stand-in for the Unity engine: nothing renders, colliders are spheres that only report contacts, the floor is at
+// height 0, scale does not pass down to children. EngineLoop, its own, starts a scene and runs its frames.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -13,27 +10,20 @@ using N = System.Numerics;
 namespace UnityEngine;
 
 public class SerializeField : Attribute { }
-public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+public class HeaderAttribute(string header) : Attribute { public readonly string header = header; }
 public class CreateAssetMenuAttribute : Attribute { }
 
-public struct Vector2
+public struct Vector2(float x, float y)
 {
-    public float x, y;
-    public Vector2(float x, float y) { this.x = x; this.y = y; }
-    public Vector2 normalized { get { float m = MathF.Sqrt(x * x + y * y); return m > 1e-5f ? new(x / m, y / m) : default; } }
+    public float x = x, y = y;
+    public Vector2 normalized { get { var n = ((Vector3)this).normalized; return new(n.x, n.y); } }
     public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
 }
 
-public struct Vector3
+public struct Vector3(float x, float y, float z)
 {
-    public float x, y, z;
-    public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-    public static Vector3 zero => default;
-    public static Vector3 one => new(1, 1, 1);
-    public static Vector3 up => new(0, 1, 0);
-    public static Vector3 down => new(0, -1, 0);
-    public static Vector3 forward => new(0, 0, 1);
-    public static Vector3 right => new(1, 0, 0);
+    public float x = x, y = y, z = z;
+    public static readonly Vector3 zero = default, one = new(1, 1, 1), up = new(0, 1, 0), down = new(0, -1, 0), forward = new(0, 0, 1), right = new(1, 0, 0);
     public float sqrMagnitude => x * x + y * y + z * z;
     public float magnitude => MathF.Sqrt(sqrMagnitude);
     public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
@@ -41,45 +31,41 @@ public struct Vector3
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
     public static Vector3 operator *(float d, Vector3 a) => a * d;
-    public static Vector3 operator /(Vector3 a, float d) => new(a.x / d, a.y / d, a.z / d);
+    public static Vector3 operator /(Vector3 a, float d) => a * (1 / d);
     internal N.Vector3 Numeric => new(x, y, z);
 }
 
-public struct Quaternion
+public struct Quaternion(float x, float y, float z, float w)
 {
-    public float x, y, z, w;
-    public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+    public float x = x, y = y, z = z, w = w;
     public static Quaternion identity => new(0, 0, 0, 1);
     N.Quaternion Numeric => new(x, y, z, w);
     static Quaternion Of(N.Quaternion q) => new(q.X, q.Y, q.Z, q.W);
-    // Unity's order: z, then x, then y, as System.Numerics' roll, pitch, yaw.
+    // Unity turns about z, then x, then y: System.Numerics' roll, pitch and yaw.
     public static Quaternion Euler(float x, float y, float z) => Of(N.Quaternion.CreateFromYawPitchRoll(y * Mathf.Deg2Rad, x * Mathf.Deg2Rad, z * Mathf.Deg2Rad));
     public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
     public static Quaternion AngleAxis(float angle, Vector3 axis) => Of(N.Quaternion.CreateFromAxisAngle(N.Vector3.Normalize(axis.Numeric), angle * Mathf.Deg2Rad));
     public static Quaternion Inverse(Quaternion q) => Of(N.Quaternion.Inverse(q.Numeric));
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => Of(N.Quaternion.Slerp(a.Numeric, b.Numeric, t));
     public static Quaternion LookRotation(Vector3 forward)
     {
         var f = forward.normalized;
         return Euler(-MathF.Asin(f.y) * Mathf.Rad2Deg, MathF.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0);
     }
     public Vector3 eulerAngles => new(
-        Wrap(MathF.Asin(Mathf.Clamp(2 * (w * x - y * z), -1, 1))),
-        Wrap(MathF.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y))),
-        Wrap(MathF.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z))));
-    static float Wrap(float radians) => (radians * Mathf.Rad2Deg % 360 + 360) % 360;
+        Degrees(MathF.Asin(Mathf.Clamp(2 * (w * x - y * z), -1, 1))),
+        Degrees(MathF.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y))),
+        Degrees(MathF.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z))));
+    static float Degrees(float radians) => (radians * Mathf.Rad2Deg % 360 + 360) % 360;
     public static Quaternion operator *(Quaternion a, Quaternion b) => Of(a.Numeric * b.Numeric);
-    public static Vector3 operator *(Quaternion q, Vector3 v) { var r = N.Vector3.Transform(v.Numeric, q.Numeric); return new Vector3(r.X, r.Y, r.Z); }
+    public static Vector3 operator *(Quaternion q, Vector3 v) { var r = N.Vector3.Transform(v.Numeric, q.Numeric); return new(r.X, r.Y, r.Z); }
 }
 
-public struct Color
+public struct Color(float r, float g, float b, float a = 1)
 {
-    public float r, g, b, a;
-    public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
-    public static Color black => new(0, 0, 0, 1);
-    public static Color clear => new(0, 0, 0, 0);
+    public float r = r, g = g, b = b, a = a;
+    public static readonly Color black = new(0, 0, 0), clear = new(0, 0, 0, 0);
     public static Color operator +(Color x, Color y) => new(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-    public static Color operator -(Color x, Color y) => new(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
+    public static Color operator -(Color x, Color y) => x + y * -1;
     public static Color operator *(Color x, float d) => new(x.r * d, x.g * d, x.b * d, x.a * d);
 }
 
@@ -95,26 +81,15 @@ public static class Mathf
 public static class Random
 {
     internal static System.Random generator = new();
-    public static Vector2 insideUnitCircle
-    {
-        get
-        {
-            float angle = generator.NextSingle() * 2 * MathF.PI, radius = MathF.Sqrt(generator.NextSingle());
-            return new Vector2(radius * MathF.Cos(angle), radius * MathF.Sin(angle));
-        }
-    }
+    public static Vector2 insideUnitCircle => Point(generator.NextSingle() * 2 * MathF.PI, MathF.Sqrt(generator.NextSingle()));
+    static Vector2 Point(float angle, float radius) => new(radius * MathF.Cos(angle), radius * MathF.Sin(angle));
 }
 
-public static class Time
-{
-    public static float deltaTime { get; internal set; }
-    public static float timeSinceLevelLoad { get; internal set; }
-}
+public static class Time { public static float deltaTime, timeSinceLevelLoad; }
 
 public enum KeyCode { Space = 32 }
 
-/// <summary>Answers from the state that the start or a test sets as a user's input; a key or button pressed
-/// counts for one frame.</summary>
+// Answers from what the start or a test sets as a user's input; a key or button pressed counts for one frame.
 public static class Input
 {
     public static readonly Dictionary<string, float> axes = new();
@@ -129,16 +104,9 @@ public static class Input
 public static class Application { public static bool isFocused = true; }
 public enum CursorLockMode { None, Locked }
 public static class Cursor { public static CursorLockMode lockState; }
+public static class Debug { public static void Log(object message, Object context = null) => Console.WriteLine(message); }
 
-public static class Debug
-{
-    public static void Log(object message, Object context = null) => Console.WriteLine(message);
-}
-
-public static class LayerMask
-{
-    public static int NameToLayer(string layerName) => layerName switch { "Default" => 0, "Enemy" => 8, "GhostEnemy" => 9, _ => -1 };
-}
+public static class LayerMask { public static int NameToLayer(string layerName) => layerName switch { "Enemy" => 8, "GhostEnemy" => 9, _ => -1 }; }
 
 public class Object
 {
@@ -153,15 +121,10 @@ public class Object
         var map = new Dictionary<object, object>();
         var root = (original as GameObject ?? ((Component)(object)original).gameObject).CopyTree(map);
         foreach (var component in map.Values.OfType<Component>())
-            for (var type = component.GetType(); type != typeof(Component); type = type.BaseType)
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (field.GetValue(component) is Object value && map.TryGetValue(value, out var copy)) field.SetValue(component, copy);
+            foreach (var field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (field.GetValue(component) is Object value && map.TryGetValue(value, out var copy)) field.SetValue(component, copy);
         root.transform.Attach(parent);
-        if (pose is var (position, rotation))
-        {
-            root.transform.position = position;
-            root.transform.rotation = rotation;
-        }
+        if (pose is var (position, rotation)) (root.transform.position, root.transform.rotation) = (position, rotation);
         root.Wake();
         return (T)map[original];
     }
@@ -177,8 +140,8 @@ public class Object
             var clone = (Component)component.MemberwiseClone();
             clone.gameObject = copy;
             if (clone is MonoBehaviour behaviour) behaviour.awoken = behaviour.started = false;
-            if (clone is Renderer renderer) renderer.material = new Material { color = renderer.material.color };
-            if (clone is Transform transform) { transform.parentTransform = null; transform.children = new(); }
+            if (clone is Renderer renderer) renderer.material = new() { color = renderer.material.color };
+            if (clone is Transform transform) (transform.parentTransform, transform.children) = (null, new());
             copy.components.Add(clone);
             map[component] = clone;
         }
@@ -186,14 +149,15 @@ public class Object
         return copy;
     }
 
+    public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object =>
+        GameObject.all.Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
+
     public static void Destroy(Object obj)
     {
-        if (obj is GameObject gameObject)
-        {
-            gameObject.transform.Attach(null);
-            gameObject.activeSelf = false;
-            foreach (var transform in gameObject.GetComponentsInChildren<Transform>(true)) GameObject.all.Remove(transform.gameObject);
-        }
+        if (obj is not GameObject gameObject) return;
+        gameObject.transform.Attach(null);
+        gameObject.activeSelf = false;
+        foreach (var transform in gameObject.GetComponentsInChildren<Transform>(true)) GameObject.all.Remove(transform.gameObject);
     }
 }
 
@@ -202,46 +166,38 @@ public class ScriptableObject : Object { }
 public sealed class GameObject : Object
 {
     internal static readonly List<GameObject> all = new();
-    internal readonly List<Component> components = new();
+    internal readonly List<Component> components;
     public string name;
     public int layer;
     public bool activeSelf { get; internal set; } = true;
 
     public GameObject(string name)
     {
-        this.name = name;
-        components.Add(new Transform { gameObject = this });
+        (this.name, components) = (name, [new Transform { gameObject = this }]);
         all.Add(this);
     }
 
     public Transform transform => (Transform)components[0];
-    public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+    public bool activeInHierarchy => activeSelf && (transform.parent?.gameObject.activeInHierarchy ?? true);
 
-    public void SetActive(bool value)
-    {
-        activeSelf = value;
-        Wake();
-    }
+    public void SetActive(bool value) { activeSelf = value; Wake(); }
 
-    // Sends Awake, once, to each behaviour that is now active in the hierarchy.
+    // Sends Awake, once, to each behaviour now active in the hierarchy.
     internal void Wake()
     {
         foreach (var behaviour in GetComponentsInChildren<MonoBehaviour>())
         {
-            if (!behaviour.awoken && behaviour.gameObject.activeInHierarchy)
-            {
-                behaviour.awoken = true;
-                behaviour.Send("Awake");
-            }
+            if (behaviour.awoken || !behaviour.gameObject.activeInHierarchy) continue;
+            behaviour.awoken = true;
+            behaviour.Send("Awake");
         }
     }
 
     public T AddComponent<T>() where T : Component, new()
     {
-        var component = new T { gameObject = this };
-        components.Add(component);
+        components.Add(new T { gameObject = this });
         Wake();
-        return component;
+        return (T)components[^1];
     }
 
     public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
@@ -250,8 +206,7 @@ public sealed class GameObject : Object
         Tree(includeInactive).SelectMany(gameObject => gameObject.components.OfType<T>()).ToArray();
 
     IEnumerable<GameObject> Tree(bool includeInactive) => includeInactive || activeInHierarchy
-        ? transform.children.SelectMany(child => child.gameObject.Tree(includeInactive)).Prepend(this)
-        : Enumerable.Empty<GameObject>();
+        ? transform.children.SelectMany(child => child.gameObject.Tree(includeInactive)).Prepend(this) : [];
 }
 
 public class Component : Object
@@ -259,17 +214,8 @@ public class Component : Object
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
     public T GetComponent<T>() => gameObject.GetComponent<T>();
+    public T GetComponentInParent<T>() where T : class => GetComponent<T>() ?? transform.parent?.GetComponentInParent<T>();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-
-    public T GetComponentInParent<T>()
-    {
-        for (var t = transform; t != null; t = t.parent)
-        {
-            var component = t.GetComponent<T>();
-            if (component != null) return component;
-        }
-        return default;
-    }
 }
 
 public class MonoBehaviour : Component
@@ -278,7 +224,7 @@ public class MonoBehaviour : Component
 
     internal void Send(string message, object argument = null) =>
         GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-            ?.Invoke(this, argument == null ? null : new[] { argument });
+            ?.Invoke(this, argument == null ? null : [argument]);
 }
 
 public class Transform : Component
@@ -293,7 +239,7 @@ public class Transform : Component
     public Transform parent
     {
         get => parentTransform;
-        set { var p = position; var r = rotation; Attach(value); position = p; rotation = r; }
+        set { var (p, r) = (position, rotation); Attach(value); (position, rotation) = (p, r); }
     }
 
     internal void Attach(Transform newParent)
@@ -331,12 +277,8 @@ public class Transform : Component
 
 public class Rigidbody : Component { public Vector3 velocity; }
 
-public class Collider : Component
-{
-    public bool enabled = true, isTrigger;
-    /// <summary>The stand-in's own: every collider is a sphere of this radius around its object.</summary>
-    public float radius = 0.5f;
-}
+// radius is the stand-in's own: every collider is a sphere of that radius about its object.
+public class Collider : Component { public bool enabled = true, isTrigger; public float radius = 0.5f; }
 
 public class CharacterController : Collider
 {
@@ -347,47 +289,38 @@ public class CharacterController : Collider
         if (!enabled) return;
         var p = transform.position + motion;
         isGrounded = p.y <= 0;
-        if (isGrounded) p.y = 0;
-        transform.position = p;
+        transform.position = isGrounded ? new(p.x, 0, p.z) : p;
     }
 }
 
-public class Collision
-{
-    public readonly Transform transform;
-    internal Collision(Transform transform) => this.transform = transform;
-}
+public class Collision(Transform transform) { public readonly Transform transform = transform; }
 
-public class ParticleSystem : Component
-{
-    public bool isPlaying;
-    public void Play() => isPlaying = true;
-    public void Stop() => isPlaying = false;
-}
+public class ParticleSystem : Component { public bool isPlaying; public void Play() => isPlaying = true; public void Stop() => isPlaying = false; }
 
 public class Material { public Color color = new(1, 1, 1); }
 public class Renderer : Component { public Material material = new(); }
 
-/// <summary>The stand-in's own loop: the start and the tests drive the scene's frames through it.</summary>
+// The stand-in's own loop, which the start and the tests drive.
 public static class EngineLoop
 {
     class Context : SynchronizationContext
     {
-        internal readonly ConcurrentQueue<(SendOrPostCallback, object)> posted = new();
+        internal readonly Queue<(SendOrPostCallback, object)> posted = new();
         public override void Post(SendOrPostCallback d, object state) => posted.Enqueue((d, state));
     }
 
     static Context context = new();
     static HashSet<(Collider, Collider)> touching = new();
 
-    /// <summary>Starts a new, empty scene and installs its SynchronizationContext on this thread.</summary>
-    public static void NewScene(int randomSeed = 0)
+    // Starts a new, empty scene and installs its SynchronizationContext on this thread.
+    public static void NewScene()
     {
         GameObject.all.Clear();
-        context = new Context();
+        context = new();
         touching.Clear();
+        Input.axes.Clear();
         Time.timeSinceLevelLoad = 0;
-        Random.generator = new(randomSeed);
+        Random.generator = new(0);
         SynchronizationContext.SetSynchronizationContext(context);
     }
 
@@ -396,18 +329,14 @@ public static class EngineLoop
         SynchronizationContext.SetSynchronizationContext(context);
         Time.deltaTime = deltaTime;
         Time.timeSinceLevelLoad += deltaTime;
-        foreach (var behaviour in Live<MonoBehaviour>())
+        foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>())
         {
             if (!behaviour.gameObject.activeInHierarchy) continue;
-            if (!behaviour.started)
-            {
-                behaviour.started = true;
-                behaviour.Send("Start");
-            }
+            if (!behaviour.started) { behaviour.started = true; behaviour.Send("Start"); }
             behaviour.Send("Update");
         }
-        foreach (var body in Live<Rigidbody>()) body.transform.position += body.velocity * deltaTime;
-        var colliders = Live<Collider>().Where(c => c.enabled).ToArray();
+        foreach (var body in Object.FindObjectsOfType<Rigidbody>()) body.transform.position += body.velocity * deltaTime;
+        var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
         var now = new HashSet<(Collider, Collider)>();
         for (int i = 0; i < colliders.Length; i++)
         {
@@ -424,13 +353,14 @@ public static class EngineLoop
         }
         touching = now;
         // Continuations posted during this run wait for the next frame.
-        for (int n = context.posted.Count; n > 0 && context.posted.TryDequeue(out var item); n--)
-            item.Item1(item.Item2);
+        for (int n = context.posted.Count; n > 0; n--)
+        {
+            var (callback, state) = context.posted.Dequeue();
+            callback(state);
+        }
         Input.keysPressed.Clear();
         Input.buttonsPressed.Clear();
     }
-
-    static T[] Live<T>() => GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
 
     static void Contact(Collider self, Collider other)
     {

@@ -1,8 +1,6 @@
-// Stand-in for Zenject: a small replacement holding only what the game's scripts and the start call. Bindings are
-// single instances by type; injection fills [Inject] fields.
+// Stand-in for Zenject: single instances bound by type fill [Inject] fields.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -26,20 +24,15 @@ public class DiContainer
 
     public void BindInstance<TContract>(TContract instance) => instances[typeof(TContract)] = instance;
 
-    /// <summary>Fills the [Inject] fields of the object, private ones and those of its base classes too.</summary>
+    // Fills the [Inject] fields of the object, private ones and those of its base classes too.
     public void Inject(object injectable)
     {
         for (var type = injectable.GetType(); type != null; type = type.BaseType)
-        {
             foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
                 if (field.IsDefined(typeof(InjectAttribute))) field.SetValue(injectable, instances[field.FieldType]);
-            }
-        }
     }
 
-    /// <summary>The copy is made inactive and injected before it is activated, so its Awake sees its injected
-    /// fields.</summary>
+    // The copy is injected while inactive, so its Awake sees its injected fields.
     public GameObject InstantiatePrefab(Object prefab, Vector3 position, Quaternion rotation, Transform parentTransform)
     {
         var source = prefab as GameObject ?? ((Component)prefab).gameObject;
@@ -53,8 +46,8 @@ public class DiContainer
     }
 }
 
-/// <summary>The component that a scene holds: in its Awake it makes the container, runs its installers and
-/// injects every MonoBehaviour of the scene, before their own Awake.</summary>
+// The component that a scene holds: in its Awake it makes the container, runs its installers and
+// injects every MonoBehaviour of the scene, before their own Awake.
 public class SceneContext : MonoBehaviour
 {
     public List<MonoInstaller> Installers = new();
@@ -67,6 +60,6 @@ public class SceneContext : MonoBehaviour
             installer.Container = container;
             installer.InstallBindings();
         }
-        foreach (var behaviour in GameObject.all.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray()) container.Inject(behaviour);
+        foreach (var behaviour in Object.FindObjectsOfType<MonoBehaviour>(true)) container.Inject(behaviour);
     }
 }
