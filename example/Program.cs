@@ -1,5 +1,5 @@
-// The start: does the Unity engine's part. It builds in code what the game's scene would hold, with placeholder
-// objects and no art, and runs its frames with the input a user would give. The tests build the same scene.
+// The start, doing the engine's part: it builds in code what the game's scene would hold (placeholders, no art)
+// and runs its frames with a user's input. The tests build the same scene.
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;

@@ -89,7 +89,7 @@ public static class Time { public static float deltaTime, timeSinceLevelLoad; }
 
 public enum KeyCode { Space = 32 }
 
-// Answers from what the start or a test sets as a user's input; a key or button pressed counts for one frame.
+// Answers from what the start or a test sets as input; a key or button pressed counts for one frame.
 public static class Input
 {
     public static readonly Dictionary<string, float> axes = new();
@@ -337,19 +337,12 @@ public static class EngineLoop
         }
         foreach (var body in Object.FindObjectsOfType<Rigidbody>()) body.transform.position += body.velocity * deltaTime;
         var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
-        var now = new HashSet<(Collider, Collider)>();
-        for (int i = 0; i < colliders.Length; i++)
+        var now = colliders.SelectMany((a, i) => colliders.Skip(i + 1).Select(b => (a, b))).Where(p => p.a.gameObject != p.b.gameObject
+            && (p.a.transform.position - p.b.transform.position).magnitude < p.a.radius + p.b.radius).ToHashSet();
+        foreach (var (a, b) in now.Except(touching))
         {
-            for (int j = i + 1; j < colliders.Length; j++)
-            {
-                Collider a = colliders[i], b = colliders[j];
-                float reach = a.radius + b.radius;
-                if (a.gameObject == b.gameObject || (a.transform.position - b.transform.position).sqrMagnitude >= reach * reach) continue;
-                now.Add((a, b));
-                if (touching.Contains((a, b))) continue;
-                Contact(a, b);
-                Contact(b, a);
-            }
+            Contact(a, b);
+            Contact(b, a);
         }
         touching = now;
         // Continuations posted during this run wait for the next frame.

@@ -93,11 +93,17 @@ public class JobTests
         Run(0.3f);
         Assert.Equal(-2, pivot.localPosition.z);
         Assert.False(model.activeSelf);
-        Shoot();
-        Run(2.6f);
-        Assert.Single(Projectiles());
+        Run(2.45f);
+        // The animation has ended; the cooldown has not.
         Assert.True(model.activeSelf);
+        Shoot();
+        Assert.Single(Projectiles());
+        Run(0.2f);
         Assert.Equal(0, pivot.localPosition.z);
+        // With a cooldown shorter than the animation, the animation holds the next shot.
+        scene.Settings.ShootCooldown = 0.1f;
+        Shoot();
+        Run(0.1f);
         Shoot();
         Assert.Equal(2, Projectiles().Length);
     }
@@ -157,7 +163,9 @@ public class JobTests
         Near(Vector3.zero, children.Aggregate(Vector3.zero, (sum, child) => sum + Body(child).velocity));
         Assert.False(Get<Collider>(bubble, "_collider").enabled || Shown(bubble) || Get<ParticleSystem>(bubble, "particles").isPlaying);
         Player.transform.position = new Vector3(-100, 0, 0);
-        Run(3);
+        Run(2.8f);
+        Assert.True(bubble.gameObject.activeSelf);
+        Run(0.2f);
         Assert.False(bubble.gameObject.activeSelf);
         // A bubble with no child prefab only dies.
         children[0].Damage(Player.transform);
