@@ -1,10 +1,9 @@
-// The start, doing the engine's part: it builds in code what the game's scene would hold (placeholders, no art)
-// and runs its frames with a user's input. The tests build the same scene.
+// The start: builds in code what the game's scene would hold (placeholders, no art) and runs its frames with a
+// user's input. The tests build the same scene.
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
-using Object = UnityEngine.Object;
 
 public class ExampleScene
 {
@@ -18,8 +17,8 @@ public class ExampleScene
     static void Main()
     {
         Build();
-        // Walks to room 1's objective, waits for its door to open, walks out through the exit into room 2, shoots
-        // once, then stands still until a bubble reaches the player.
+        // Walks to room 1's objective, waits for its door to open, walks into room 2, shoots once, then stands
+        // still until a bubble reaches the player.
         Walk(1);
         Run(1.5f);
         Walk(1.5f);
@@ -43,14 +42,13 @@ public class ExampleScene
     {
         EngineLoop.NewScene();
         var scene = new ExampleScene();
-        // The scene is built inactive, as its file would be loaded, and wakes when it is complete.
+        // Built inactive, as a scene file loads, and woken when complete.
         var root = Make("Scene", null);
         root.SetActive(false);
         var context = Make("SceneContext", root).AddComponent<SceneContext>();
         var installer = context.gameObject.AddComponent<CustomInstaller>();
         context.Installers.Add(installer);
 
-        // Prefabs are kept out of play under an inactive object.
         var prefabs = Make("Prefabs", null);
         prefabs.SetActive(false);
         scene.ProjectilePrefab = Make("WeaponProjectile", prefabs).AddComponent<WeaponProjectile>();
@@ -85,7 +83,7 @@ public class ExampleScene
         return bubble;
     }
 
-    // A room along z: its checkpoint at its start, a spawner just behind it, an objective, a placed bubble and an exit door.
+    // A room along z: checkpoint at its start, spawner behind it, objective, placed bubble and exit door.
     static RoomController Room(string name, GameObject parent, float z, RoomController nextRoom, BubbleController bubble,
         Vector3 objectivePosition, Vector3 bubblePosition)
     {
@@ -102,7 +100,7 @@ public class ExampleScene
             "_exitTrigger", Collider(Make("Exit Trigger", door, new Vector3(0, 0, 1)), 1, true));
 
         var controller = room.AddComponent<RoomController>();
-        // The first room is the one that leads on to the next.
+        // The first room leads on to the next.
         Set(controller, "_isFirstRoom", nextRoom != null, "_objectiveGameObject", objective, "_bubbleSpawners", new[] { spawner },
             "_exitDoor", door.GetComponent<Door>(), "_nextRoom", nextRoom, "_roomCheckpointPosition", Make("Checkpoint", room).transform);
         return controller;
@@ -123,7 +121,7 @@ public class ExampleScene
         return collider;
     }
 
-    // Sets serialized fields, given as names and values, as the scene file would.
+    // Sets serialized fields, by name, as the scene file would.
     static void Set(object target, params object[] fields)
     {
         for (int i = 0; i < fields.Length; i += 2)

@@ -92,7 +92,11 @@ public class BubbleController : MonoBehaviour, IResetable
         particles.Stop();
         await UniTask.Delay(3000);
 
-        gameObject.SetActive(false);
+        // Unless a reset has brought it back, or it is destroyed, meanwhile.
+        if (this != null && !_collider.enabled)
+        {
+            gameObject.SetActive(false);
+        }
     }
     void OnTriggerEnter(Collider other)
     {
@@ -132,6 +136,10 @@ public class BubbleController : MonoBehaviour, IResetable
         _bubbleRenderer.gameObject.SetActive(false);
         _collider.enabled = true;
         await UniTask.Delay(1000);
+        if (this == null)
+        {
+            return;
+        }
         _bubbleRenderer.gameObject.SetActive(true);
         // Change the Material Color
         var renderer = _bubbleRenderer.GetComponent<Renderer>();
@@ -143,12 +151,16 @@ public class BubbleController : MonoBehaviour, IResetable
 
         // Change the object scale
         await _bubbleRenderer
-            .DOScale(1, _gameSettings.BubbleActivateTime - 1)
+            .DOScale(1, _gameSettings.BubbleActivateTime)
             .From(0)
             .SetEase(Ease.OutBack,3)
             .AsyncWaitForCompletion()
             .AsUniTask();
 
+        if (this == null)
+        {
+            return;
+        }
         gameObject.layer = LayerMask.NameToLayer("Enemy");
     }
 

@@ -89,7 +89,9 @@ public class Player : MonoBehaviour
         _cameraTransform.RotateAround(_cameraTransform.position, _cameraTransform.right, -Input.GetAxisRaw("Mouse Y"));
 
         var rot = _cameraTransform.localRotation;
-        rot.x = Mathf.Clamp(_cameraTransform.localRotation.x, -180f, 180f);
+        // x is sin(pitch / 2) here: ±0.7071 stops the camera at straight up and down.
+        rot.x = Mathf.Clamp(_cameraTransform.localRotation.x, -0.7071f, 0.7071f);
+        rot.w = Mathf.Sqrt(1 - rot.x * rot.x);
         _cameraTransform.localRotation = rot;
 
         if(!_isShootanim){

@@ -20,6 +20,7 @@ public class RoomController : MonoBehaviour, IResetable
     [SerializeField] RoomController _nextRoom;
     [SerializeField] Transform _roomCheckpointPosition;
     bool _isRunning;
+    int _runCount;
     DisposableBag _db;
     void Start()
     {
@@ -43,6 +44,7 @@ public class RoomController : MonoBehaviour, IResetable
     public async UniTask RunRoom()
     {
         _isRunning = true;
+        int run = ++_runCount;
         _player.CurrentRoom = this;
         Debug.Log(gameObject.name + " is running.", gameObject);
         foreach (var item in _bubbleSpawners)
@@ -55,9 +57,9 @@ public class RoomController : MonoBehaviour, IResetable
         while (_objectiveGameObject.gameObject.activeSelf)
         {
             await UniTask.Yield(PlayerLoopTiming.Update);
-            // ResetObject clears this flag; the loop then ends so the restart call can run the
-            // room again fresh.
-            if (!_isRunning)
+            // ResetObject clears this flag and a restart starts a newer run; the loop then ends so
+            // the restart call can run the room again fresh.
+            if (!_isRunning || run != _runCount)
             {
                 return;
             }
@@ -70,7 +72,7 @@ public class RoomController : MonoBehaviour, IResetable
             _nextRoom.gameObject.SetActive(true);
         }
         await _exitDoor.Open();
-        if (!_isRunning)
+        if (!_isRunning || run != _runCount)
         {
             return;
         }
@@ -81,7 +83,7 @@ public class RoomController : MonoBehaviour, IResetable
         // Completes on the player's first entry into the exit trigger.
         await _exitDoor.OnExit.Take(1).FirstAsync().AddTo(ref _db);
 
-        if (!_isRunning)
+        if (!_isRunning || run != _runCount)
         {
             return;
         }

@@ -88,7 +88,7 @@ public static class DOTween
 
     static Runner runner;
 
-    // The tweens of the current scene: a new scene drops the runner's object and them with it.
+    // The current scene's tweens, dropped with the runner's object by a new scene.
     internal static List<Tween> Running
     {
         get

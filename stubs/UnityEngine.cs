@@ -10,7 +10,7 @@ using N = System.Numerics;
 namespace UnityEngine;
 
 public class SerializeField : Attribute { }
-public class HeaderAttribute(string header) : Attribute { public readonly string header = header; }
+public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 public class CreateAssetMenuAttribute : Attribute { }
 
 public struct Vector2(float x, float y)
@@ -26,12 +26,11 @@ public struct Vector3(float x, float y, float z)
     public static readonly Vector3 zero = default, one = new(1, 1, 1), up = new(0, 1, 0), down = new(0, -1, 0), forward = new(0, 0, 1), right = new(1, 0, 0);
     public float sqrMagnitude => x * x + y * y + z * z;
     public float magnitude => MathF.Sqrt(sqrMagnitude);
-    public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
+    public Vector3 normalized => magnitude > 1e-5f ? this * (1 / magnitude) : zero;
     public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
     public static Vector3 operator *(float d, Vector3 a) => a * d;
-    public static Vector3 operator /(Vector3 a, float d) => a * (1 / d);
     internal N.Vector3 Numeric => new(x, y, z);
 }
 
@@ -46,11 +45,6 @@ public struct Quaternion(float x, float y, float z, float w)
     public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
     public static Quaternion AngleAxis(float angle, Vector3 axis) => Of(N.Quaternion.CreateFromAxisAngle(N.Vector3.Normalize(axis.Numeric), angle * Mathf.Deg2Rad));
     public static Quaternion Inverse(Quaternion q) => Of(N.Quaternion.Inverse(q.Numeric));
-    public static Quaternion LookRotation(Vector3 forward)
-    {
-        var f = forward.normalized;
-        return Euler(-MathF.Asin(f.y) * Mathf.Rad2Deg, MathF.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0);
-    }
     public Vector3 eulerAngles => new(
         Degrees(MathF.Asin(Mathf.Clamp(2 * (w * x - y * z), -1, 1))),
         Degrees(MathF.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y))),
@@ -75,6 +69,7 @@ public static class Mathf
     public static float Sin(float f) => MathF.Sin(f);
     public static float Cos(float f) => MathF.Cos(f);
     public static float Min(float a, float b) => MathF.Min(a, b);
+    public static float Sqrt(float f) => MathF.Sqrt(f);
     public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
 }
 
@@ -87,9 +82,9 @@ public static class Random
 
 public static class Time { public static float deltaTime, timeSinceLevelLoad; }
 
-public enum KeyCode { Space = 32 }
+public enum KeyCode { Space }
 
-// Answers from what the start or a test sets as input; a key or button pressed counts for one frame.
+// Input that the start or a test sets; a key or button press lasts one frame.
 public static class Input
 {
     public static readonly Dictionary<string, float> axes = new();
@@ -272,7 +267,11 @@ public class Transform : Component
         rotation = turn * rotation;
     }
 
-    public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
+    public void LookAt(Vector3 worldPosition)
+    {
+        var f = (worldPosition - position).normalized;
+        rotation = Quaternion.Euler(-MathF.Asin(f.y) * Mathf.Rad2Deg, MathF.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0);
+    }
 }
 
 public class Rigidbody : Component { public Vector3 velocity; }

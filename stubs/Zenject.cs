@@ -7,7 +7,6 @@ using Object = UnityEngine.Object;
 
 namespace Zenject;
 
-[AttributeUsage(AttributeTargets.Field)]
 public class InjectAttribute : Attribute { }
 
 public abstract class MonoInstaller : MonoBehaviour
@@ -24,7 +23,7 @@ public class DiContainer
 
     public void BindInstance<TContract>(TContract instance) => instances[typeof(TContract)] = instance;
 
-    // Fills the [Inject] fields of the object, private ones and those of its base classes too.
+    // Fills [Inject] fields, private ones and those of base classes too.
     public void Inject(object injectable)
     {
         for (var type = injectable.GetType(); type != null; type = type.BaseType)
@@ -46,8 +45,7 @@ public class DiContainer
     }
 }
 
-// The component that a scene holds: in its Awake it makes the container, runs its installers and
-// injects every MonoBehaviour of the scene, before their own Awake.
+// In its Awake, makes the container, runs the installers and injects every behaviour of the scene before theirs.
 public class SceneContext : MonoBehaviour
 {
     public List<MonoInstaller> Installers = new();

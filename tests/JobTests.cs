@@ -7,7 +7,7 @@ using static ExampleScene;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test for each job of the example scene, then the rules and error paths those jobs rest on.
+// One test a job of the example scene, then the rules and error paths they rest on.
 public class JobTests
 {
     readonly ExampleScene scene = Build();
@@ -34,7 +34,6 @@ public class JobTests
         Run(0.1f);
     }
 
-    // Puts a bubble at a place, standing still.
     static void Move(BubbleController bubble, Vector3 position)
     {
         bubble.transform.position = position;
@@ -63,9 +62,10 @@ public class JobTests
         Assert.Equal(0.5f, Camera.forward.y, 3);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         Application.isFocused = false;
-        Run(0.02f);
+        Run(0.1f);
         Application.isFocused = true;
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        Assert.Equal(1, Camera.forward.y, 3);
     }
 
     [Fact]
@@ -148,7 +148,7 @@ public class JobTests
     {
         var bubble = Placed;
         var spot = new Vector3(100, 1, 3);
-        // Away from the other bubbles, which could otherwise reach the player and reset the room.
+        // Away from the other bubbles.
         Player.transform.position = new Vector3(100, 0, 0);
         Move(bubble, spot);
         Shoot();
@@ -173,22 +173,7 @@ public class JobTests
     }
 
     [Fact]
-    public void BubbleTouchingThePlayerFadesOutAndRestartsTheRoomAtItsCheckpoint()
-    {
-        Walk(1.1f);
-        Move(Placed, Player.transform.position + Vector3.up);
-        Run(0.5f);
-        Assert.InRange(scene.ScreenFader.color.a, 0.5f, 0.99f);
-        Run(0.6f);
-        Near(Vector3.zero, Player.transform.position);
-        Run(1);
-        Assert.Equal(Color.clear, scene.ScreenFader.color);
-        Assert.True(Get<CharacterController>(Player, "_characterController").enabled);
-        Assert.True(Get<bool>(Spawner, "_isStarted"));
-    }
-
-    [Fact]
-    public void RoomResetRestoresItsStartState()
+    public void BubbleTouchingThePlayerFadesOutAndRestartsTheRoomFromItsStartStateAtItsCheckpoint()
     {
         var placed = Placed;
         var start = placed.transform.localPosition;
@@ -196,8 +181,13 @@ public class JobTests
         var panel = Get<Transform>(Door, "_doorTransform");
         Walk(1);
         Run(1.5f);
+        Move(placed, Player.transform.position + new Vector3(0, 1, 3));
+        Shoot();
         Move(Spawned(scene.Room1)[0], Player.transform.position + Vector3.up);
-        Run(1.1f);
+        Run(0.5f);
+        Assert.InRange(scene.ScreenFader.color.a, 0.5f, 0.99f);
+        Run(0.6f);
+        Near(Vector3.zero, Player.transform.position);
         Assert.True(Objective.gameObject.activeSelf);
         Near(new Vector3(0, 2, 12), panel.position);
         Assert.True(Get<Collider>(Door, "_playerBlockingCollider").enabled);
@@ -206,13 +196,20 @@ public class JobTests
         Near(startVelocity, Body(placed).velocity);
         Assert.Empty(Spawned(scene.Room1));
         Assert.False(scene.Room2.gameObject.activeSelf);
+        Run(1);
+        Assert.Equal(Color.clear, scene.ScreenFader.color);
+        Assert.True(Get<CharacterController>(Player, "_characterController").enabled);
+        Assert.True(Get<bool>(Spawner, "_isStarted"));
+        // A hit before the reset doesn't hide the bubble later.
+        Run(1);
+        Assert.True(placed.gameObject.activeSelf);
     }
 
     [Fact]
     public void StartedSpawnerSpawnsAtOnceThenEachIntervalShorterOnceTheRoomIsComplete()
     {
         Walk(1);
-        // Far from the bubbles, which would otherwise reach the player and reset the room.
+        // Far from the bubbles.
         Player.transform.position = new Vector3(0, 0, -100);
         Run(3.9f);
         Assert.Single(Spawned(scene.Room1));
@@ -244,6 +241,11 @@ public class JobTests
         Move(Placed, Door.transform.position + Vector3.forward);
         Run(0.5f);
         Assert.Same(scene.Room1, Get<RoomController>(Player, "_currentRoom"));
+        // Dying before the exit.
+        Move(Placed, Player.transform.position + Vector3.up);
+        Run(2.1f);
+        Walk(1);
+        Run(1.5f);
         Move(Placed, new Vector3(-20, 1, 0));
         // Room 2's spawner is not started yet.
         Assert.Empty(Spawned(scene.Room2));
