@@ -90,7 +90,7 @@ public class Player : MonoBehaviour
 
         var rot = _cameraTransform.localRotation;
         // x is sin(pitch / 2) here: ±0.7071 stops the camera at straight up and down.
-        rot.x = Mathf.Clamp(_cameraTransform.localRotation.x, -0.7071f, 0.7071f);
+        rot.x = Mathf.Clamp(rot.x, -0.7071f, 0.7071f);
         rot.w = Mathf.Sqrt(1 - rot.x * rot.x);
         _cameraTransform.localRotation = rot;
 
