@@ -28,9 +28,9 @@ public class BubbleSpawner : MonoBehaviour, IResetable
             // frame after starting.
             _spawnTimer = _isRoomCompleted ? _roomCompleteSpawnInterval : _normalSpawnInterval;
             Debug.Log(_container);
-            var go = _container.InstantiatePrefab(_bubblePrefab, transform.position, Quaternion.identity, transform).GetComponent<BubbleController>();
+            var bubble = _container.InstantiatePrefab(_bubblePrefab, transform.position, Quaternion.identity, transform).GetComponent<BubbleController>();
             // Spawned bubbles are destroyed when the room resets.
-            go.IgnoreReset = true;
+            bubble.IgnoreReset = true;
         }
     }
 
