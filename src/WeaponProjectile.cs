@@ -8,9 +8,9 @@ public class WeaponProjectile : MonoBehaviour
     Vector3 _velocity;
     bool _isMoving = false;
 
-    public void Move(Vector3 direction)
+    public void Move(Vector3 velocity)
     {
-        _velocity = direction;
+        _velocity = velocity;
         // Turns the projectile to face its direction of travel.
         transform.LookAt(transform.position + _velocity);
         _isMoving = true;
