@@ -21,7 +21,7 @@ public class RoomController : MonoBehaviour, IResetable
     [SerializeField] Transform _roomCheckpointPosition;
     bool _isRunning;
     int _runCount;
-    DisposableBag _db;
+    DisposableBag _disposables;
     void Start()
     {
         // Overrides the serialized list with every spawner under this room.
@@ -29,7 +29,7 @@ public class RoomController : MonoBehaviour, IResetable
         _objectiveGameObject.OnTriggerEnterAsObservable()
             .Where(other => other.GetComponent<Player>() != null)
             .Subscribe(_ => _objectiveGameObject.gameObject.SetActive(false))
-            .AddTo(ref _db);
+            .AddTo(ref _disposables);
         if (_isFirstRoom)
         {
             RunRoom().Forget();
@@ -81,7 +81,7 @@ public class RoomController : MonoBehaviour, IResetable
             item.RoomCompletedMode = true;
         }
         // Completes on the player's first entry into the exit trigger.
-        await _exitDoor.OnExit.Take(1).FirstAsync().AddTo(ref _db);
+        await _exitDoor.OnExit.Take(1).FirstAsync().AddTo(ref _disposables);
 
         if (!_isRunning || run != _runCount)
         {
@@ -102,7 +102,7 @@ public class RoomController : MonoBehaviour, IResetable
 
     public void Dispose()
     {
-        _db.Dispose();
+        _disposables.Dispose();
         gameObject.SetActive(false);
     }
 
