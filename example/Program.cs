@@ -1,4 +1,4 @@
-// The start: builds in code what the game's scene would hold (placeholders, no art) and runs its frames with a
+// Builds in code what the game's scene would hold (placeholders, no art) and runs its frames with a
 // user's input. The tests build the same scene.
 using System.Reflection;
 using UnityEngine;

@@ -7,8 +7,8 @@ using static ExampleScene;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of the example scene, then the rules and error paths they rest on.
-public class JobTests
+// What the example scene does, then the rules and error paths it rests on.
+public class GameplayTests
 {
     readonly ExampleScene scene = Build();
     Transform Camera => Get<Transform>(Player, "_cameraTransform");
