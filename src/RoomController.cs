@@ -19,8 +19,7 @@ public class RoomController : MonoBehaviour, IResetable
     [SerializeField] Door _exitDoor;
     [SerializeField] RoomController _nextRoom;
     [SerializeField] Transform _roomCheckpointPosition;
-    bool _isRunning;
-    int _runCount;
+    int _currentRun;
     DisposableBag _disposables;
     void Start()
     {
@@ -43,8 +42,7 @@ public class RoomController : MonoBehaviour, IResetable
 
     public async UniTask RunRoom()
     {
-        _isRunning = true;
-        int run = ++_runCount;
+        int run = ++_currentRun;
         _player.CurrentRoom = this;
         Debug.Log(gameObject.name + " is running.", gameObject);
         foreach (var item in _bubbleSpawners)
@@ -57,9 +55,9 @@ public class RoomController : MonoBehaviour, IResetable
         while (_objectiveGameObject.gameObject.activeSelf)
         {
             await UniTask.Yield(PlayerLoopTiming.Update);
-            // ResetObject clears this flag and a restart starts a newer run; the loop then ends so
-            // the restart call can run the room again fresh.
-            if (!_isRunning || run != _runCount)
+            // ResetObject and a restart each end this run; the loop then ends so the restart call
+            // can run the room again fresh.
+            if (run != _currentRun)
             {
                 return;
             }
@@ -72,7 +70,7 @@ public class RoomController : MonoBehaviour, IResetable
             _nextRoom.gameObject.SetActive(true);
         }
         await _exitDoor.Open();
-        if (!_isRunning || run != _runCount)
+        if (run != _currentRun)
         {
             return;
         }
@@ -83,7 +81,7 @@ public class RoomController : MonoBehaviour, IResetable
         // Completes on the player's first entry into the exit trigger.
         await _exitDoor.OnExit.Take(1).FirstAsync().AddTo(ref _disposables);
 
-        if (!_isRunning || run != _runCount)
+        if (run != _currentRun)
         {
             return;
         }
@@ -108,7 +106,7 @@ public class RoomController : MonoBehaviour, IResetable
 
     public void ResetObject()
     {
-        _isRunning = false;
+        _currentRun++;
         _objectiveGameObject.gameObject.SetActive(true);
         _exitDoor.ResetObject();
         foreach (var item in _bubbleSpawners)
